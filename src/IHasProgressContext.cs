@@ -1,0 +1,4 @@
+public interface IHasProgressContext
+{
+    ProgressContext ProgressContext { get; }
+}

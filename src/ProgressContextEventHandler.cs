@@ -1,0 +1,1 @@
+public delegate void ProgressContextEventHandler(ProgressContext sender, ProgressContextEventArgs args);
