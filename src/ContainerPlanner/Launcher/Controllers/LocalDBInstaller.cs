@@ -58,7 +58,8 @@ namespace ContainerPlanner.Launcher.Controllers
 
             var data = await application.Server.Client.DownloadData(uri, "Downloaden installer");
 
-            var tempPath = Path.GetTempFileName() + ".msi";
+            var tempFile = Path.GetTempFileName();
+            var tempPath = tempFile + ".msi";
             File.WriteAllBytes(tempPath, data);
 
             var proc = Process.Start(new ProcessStartInfo()
@@ -69,6 +70,7 @@ namespace ContainerPlanner.Launcher.Controllers
             proc.WaitForExit();
             
             File.Delete(tempPath); 
+            File.Delete(tempFile);
         }
     }
 }

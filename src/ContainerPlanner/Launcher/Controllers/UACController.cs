@@ -35,10 +35,12 @@ namespace ContainerPlanner.Launcher.Controllers
                 processInfo.Arguments = elevatedArgument;
             }
 
-            var process = Process.Start(processInfo);
-            process.WaitForExit();
+            using (var process = Process.Start(processInfo))
+            {
+                process.WaitForExit();
 
-            return process.ExitCode;
+                return process.ExitCode;
+            }
         }
 
         public int RestartElevated()

@@ -59,9 +59,11 @@ namespace ContainerPlanner.Launcher.Controllers
 
         private bool AskToUpdate(string targetVersion)
         {
-            var form = new UpdateForm();
-            form.Text = String.Format("Versie {0} beschikbaar", targetVersion);
-            return form.ShowDialog(Form.ActiveForm) == DialogResult.OK;
+            using (var form = new UpdateForm())
+            {
+                form.Text = String.Format("Versie {0} beschikbaar", targetVersion);
+                return form.ShowDialog(Form.ActiveForm) == DialogResult.OK;
+            }
         }
 
         private string GetTargetVersion()
