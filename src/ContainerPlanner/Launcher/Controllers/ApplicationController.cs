@@ -84,7 +84,7 @@ namespace ContainerPlanner.Launcher.Controllers
             if (Launcher.NeedLauncherUpdate())
             {
                 Server.DownloadLauncher().Wait();
-                Environment.Exit(100);
+                Environment.Exit(ExitCodes.RestartLauncher);
             }
         }
 
