@@ -17,8 +17,6 @@ namespace ContainerPlanner.Launcher.Controllers
         {
             this.application = application;
 
-            var unused = application.Server;
-
             this.installedSignature = this.GetInstalledSignature();
         }
 
