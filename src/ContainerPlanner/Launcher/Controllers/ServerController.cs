@@ -89,8 +89,7 @@ namespace ContainerPlanner.Launcher.Controllers
         {
             var targetVersion = this.GetTargetVersion(license);
 
-            byte[] data;
-            data = await this.client.DownloadData(Urls.DownloadApplication(license), $"Downloaden bestanden voor versie {targetVersion}");
+            var data = await this.client.DownloadData(Urls.DownloadApplication(license), $"Downloaden bestanden voor versie {targetVersion}");
 
             using (var progress = application.ProgressContext.Create($"Uitpakken bestanden", 1))
             {
