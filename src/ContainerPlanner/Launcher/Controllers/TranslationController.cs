@@ -54,8 +54,8 @@ namespace ContainerPlanner.Launcher.Controllers
 
         public async Task Install()
         {
-            var translationsReponse = await application.Server.Client.DownloadData("downloads/download/?id=translations.lng", "Downloaden vertalingen");
-            File.WriteAllBytes(Paths.TranslationsFilePath, translationsReponse);
+            var translationsResponse = await application.Server.Client.DownloadData("downloads/download/?id=translations.lng", "Downloaden vertalingen");
+            File.WriteAllBytes(Paths.TranslationsFilePath, translationsResponse);
         }
 
         internal bool RequireAdminRights()
