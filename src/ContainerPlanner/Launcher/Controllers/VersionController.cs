@@ -95,9 +95,9 @@ namespace ContainerPlanner.Launcher.Controllers
         private bool IsCurrentVersion(string targetVersion)
         {
             bool currentVersion = !NoCurrentVersion;
-            bool versionChecked = string.IsNullOrEmpty(targetVersion);
+            bool noTargetVersion = string.IsNullOrEmpty(targetVersion);
             bool latestVersion = string.Equals(Version, targetVersion);
-            return currentVersion && (versionChecked || latestVersion);
+            return currentVersion && (noTargetVersion || latestVersion);
         }
 
         public void SetVersion(string version)
